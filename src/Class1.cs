@@ -1,0 +1,7 @@
+ 
+namespace TelneNor
+{
+    public class Class1
+    {
+    }
+}
