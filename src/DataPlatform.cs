@@ -39,20 +39,20 @@ namespace TelneNor
                     string sysid = ConfigurationManager.AppSettings["sysid"];
                     Type dbClass = Type.GetType(providerName + ",DataProvider");
 
-                    if (DbConnInfo.ContainsKey((int)DbConnection.本地库))
+                    if (DbConnInfo.ContainsKey((int)DbConnection.VELNOREL))
                     {
-                        DbConnInfo.Remove((int)DbConnection.本地库);
+                        DbConnInfo.Remove((int)DbConnection.VELNOREL);
                     }
-                    DbConnInfo.Add((int)DbConnection.本地库, new DbConnectionInfo() { dsn = DSNstr, mc = ConfigurationManager.AppSettings["USER"], psw = ConfigurationManager.AppSettings["PWD"] });
+                    DbConnInfo.Add((int)DbConnection.VELNOREL, new DbConnectionInfo() { dsn = DSNstr, mc = ConfigurationManager.AppSettings["USER"], psw = ConfigurationManager.AppSettings["PWD"] });
 
                     DataProvider.IDataProvider dp = InitProvider(DSNstr, ConfigurationManager.AppSettings["USER"], ConfigurationManager.AppSettings["PWD"]);
                     VELNORELMananger mana = (VELNORELMananger)GetManager(typeof(VELNORELMananger), dp);
                     SYSTEMINFOInfo si_123 = mana.GetSysteminfo("420");
-                    if (DbConnInfo.ContainsKey((int)DbConnection.云端库))
+                    if (DbConnInfo.ContainsKey((int)DbConnection.BFB2C))
                     {
-                        DbConnInfo.Remove((int)DbConnection.云端库);
+                        DbConnInfo.Remove((int)DbConnection.BFB2C);
                     }
-                    DbConnInfo.Add((int)DbConnection.云端库, new DbConnectionInfo() { dsn = DSNstr, mc = si_123.MC, psw = si_123.PWD });
+                    DbConnInfo.Add((int)DbConnection.BFB2C, new DbConnectionInfo() { dsn = DSNstr, mc = si_123.MC, psw = si_123.PWD });
                 }
                 DbConnectionInfo dbInfoNow = DbConnInfo[(int)dbname];
                 return InitProvider(dbInfoNow.dsn, dbInfoNow.mc, dbInfoNow.psw);

@@ -37,7 +37,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=POSTMEITUANSPXX&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 string SQL = "  select sp_id,yyy.channel_storeid,y.mdid,m.tm from  spxx x,spxsmkc c,b2c_sptp tp,spxsm m,b2c_mddy y,bfplat_channel_group yy,bfplat_store yyy where c.fdbh=y.mdid and y.channel_groupid=yy.group_id and yy.channel_code=yyy.channel_code " +
                              "  and yyy.erp_storeid=y.mdid and x.sp_id=c.hsmsp_id and tp.jlbh=m.tpjlbh and c.xsmsp_id=m.xsmsp_id and tp.tpgg='Y'   " +
                              "  and bit(c.sxbj,5)=1 ";
@@ -114,7 +114,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=POST.MEITUAN.POI&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 // Every store is sent with the same fixed values from the query: shipping fee 1,
                 // hours 7:00-19:00, open level 3, and offline (is_online 0). No sync record is
                 // kept, so every run pushes every store again.
@@ -170,7 +170,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=GET_MEITUAN_STORESURE&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 // Nothing here changes STATUS after a successful confirm, so the same orders are
                 // sent again on every run until another process moves them off status 2.
                 string SQL = "SELECT ORDER_ID FROM MEITUANORDER WHERE STATUS=2";
@@ -217,7 +217,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=BFPLAT.MEITUAN.DELETEFOOD&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
 
                 // Picks items whose bit 5 of sxbj is cleared while channel_item still has status
                 // 1. That is the reverse of the listing condition in S_POSTMTSPXX. Rows are
@@ -272,7 +272,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=POST_MEITUAN_REFUNDPARTIAL&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 string SQL = "select channel_jlbh from b2c_dhd where status=1";
                 DataTable dt = myDataProvider.ExecuteTable(SQL);
                 // Refund count = ordered quantity on the marketplace (mtdetail) minus the quantity
@@ -355,7 +355,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=POSTMEITUANSPFL&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 string SQL = "SELECT C.CHANNEL_STOREID APPPOICODE FROM B2C_MDDY A,BFPLAT_CHANNEL_GROUP B,BFPLAT_STORE C WHERE A.CHANNEL_GROUPID=B.GROUP_ID AND B.CHANNEL_CODE=C.CHANNEL_CODE AND A.MDID=C.erp_storeid ";
                 DataTable storedt = myDataProvider.ExecuteTable(SQL);
                 // The outer joins find top-level categories (2-character code) that have no
@@ -489,7 +489,7 @@ namespace TelneNor
             string url = WeixinUrl + "/index.php/bf/goodsCat/save";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 SQL = "  SELECT A.SPFL,A.NAME,A.TM FROM B2C_SPFL A,CHANNEL_SPFL B ";
                 SQL += "   WHERE A.SPFL=B.SPFL and A.TM>B.TM   ";
                 SQL += " union all ";
@@ -573,7 +573,7 @@ namespace TelneNor
             string url = WeixinUrl + "/index.php/bf/store/save";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
 
                 // Picks only stores that have no channel_mddy record. The outer join keeps stores
                 // with no channel mapping, and their channel_storeid comes out empty.
@@ -639,7 +639,7 @@ namespace TelneNor
             string url = WeixinUrl + "/index.php/bf/goods/save";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 // NVL defaults apply when a property row is missing: minimum quantity 1, box price
                 // 1, weight 1, unit '克'. The picture URL is the configured base followed by the
                 // path of the first main image (inx=1).
@@ -787,7 +787,7 @@ namespace TelneNor
             string url = WeixinUrl + "/index.php/bf/goods/del";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
 
                 // Takes products synced to the shop (status 0) whose bit 3 of sxbj is now cleared.
                 SQL = " SELECT C.FDBH,C.XSMSP_ID,1 sold_out   FROM SPXSMKC C,CHANNEL_ITEM_WX M WHERE bit(sxbj,3)=0 and  C.XSMSP_ID=M.XSMSP_ID AND C.FDBH=M.FDBH AND M.STATUS=0  ";
@@ -853,7 +853,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=BFPLAT.MEITUAN.CREATERETAILDISCOUNT&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 // First branch: net promotions (cxdnet) that are of type 1 and approved (status 2)
                 // and have no CHANNEL_CXD record for channel 5. Second branch: store promotions
                 // (dmcxd), labelled with zklx 99 so both kinds can share CHANNEL_CXD without their
@@ -948,7 +948,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=BFPLAT.YLCLOUD.GETTOKEN&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 POSTMODEL postdata = new POSTMODEL();
                 postdata.format = "json";
                 postdata.timestamp = DateTime.Now.ToString();
@@ -995,7 +995,7 @@ namespace TelneNor
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=BFPLAT.YLCLOUD.PRINT&verifycode=";
             try
             {
-                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DataProvider.DbConnection.BFB2C);
+                DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 POSTMODEL postdata = new POSTMODEL();
                 postdata.format = "json";
                 postdata.timestamp = DateTime.Now.ToString();
