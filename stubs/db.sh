@@ -22,7 +22,7 @@ fi
 setsid mariadbd --no-defaults --user=root --datadir="$run/data" --socket="$sock" \
   --pid-file="$run/mariadb.pid" --log-error="$run/error.log" --bind-address=127.0.0.1 \
   --port="$(setting SERVER | cut -d, -f2)" --skip-name-resolve --lower-case-table-names=1 \
-  --sql-mode=ORACLE </dev/null >/dev/null 2>&1 &
+  --sql-mode=ORACLE --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci </dev/null >/dev/null 2>&1 &
 for _ in $(seq 120); do up && break; sleep 0.5; done
 up || { echo "the stand-in database did not start: see $run/error.log" >&2; exit 1; }
 

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
 using System.Text;
 using DataProvider;
 using MySqlConnector;
@@ -18,6 +21,14 @@ namespace TelneNor.Tests
     {
         public const string PlatformLog = "/tmp/telnenor/platform.log";
 
+        static Db()
+        {
+            // Mono's HttpUtility reads the web configuration for its encoder the first time, and
+            // that read puts the web configuration in place of the test runner's App.config.
+            // An encoder set beforehand spares the read.
+            System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
+        }
+
         public static IDataProvider Cloud
         {
             get { return BaseCon.GetDataprovider(DbConnection.BFB2C); }
@@ -32,7 +43,7 @@ namespace TelneNor.Tests
         public static void Insert(string table, object values)
         {
             var props = values.GetType().GetProperties();
-            string sql = "insert into " + table + " (" + string.Join(",", props.Select(p => p.Name)) + ") values (" +
+            string sql = "insert into " + table + " (" + string.Join(",", props.Select(p => "\"" + p.Name + "\"")) + ") values (" +
                          string.Join(",", props.Select(p => "@" + p.Name)) + ")";
             Cloud.ExecuteNonQuery(sql, props.Select(p => (IDataParameter)new MySqlParameter("@" + p.Name, p.GetValue(values, null))).ToArray());
         }
@@ -42,17 +53,73 @@ namespace TelneNor.Tests
             return Cloud.ExecuteTable(sql);
         }
 
-        /// <summary>Runs a job and returns the stand-in servers' log lines for the requests it made.</summary>
-        public static List<string[]> Requests(Func<bool> job, out bool result)
+        public delegate bool Job(ref string smsg);
+
+        /// <summary>
+        /// Runs a job as the host does, and returns the stand-in servers' log lines for the
+        /// requests it made: time, path, op, body, answer.
+        /// </summary>
+        public static List<string[]> Run(Job job, out bool result, out string smsg)
         {
             long before = File.Exists(PlatformLog) ? new FileInfo(PlatformLog).Length : 0;
-            result = job();
+            smsg = "";
+            result = job(ref smsg);
             using (var stream = new FileStream(PlatformLog, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(before, SeekOrigin.Begin);
                 string text = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
                 return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('\t')).ToList();
             }
+        }
+
+        /// <summary>Points a job class's server setting elsewhere until disposed.</summary>
+        public static IDisposable Redirect(Type job, string field, string url)
+        {
+            FieldInfo setting = job.GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
+            object before = setting.GetValue(null);
+            setting.SetValue(null, url);
+            return new Undo(() => setting.SetValue(null, before));
+        }
+
+        private class Undo : IDisposable
+        {
+            private readonly Action _undo;
+            public Undo(Action undo) { _undo = undo; }
+            public void Dispose() { _undo(); }
+        }
+    }
+
+    /// <summary>A server that answers every request with one fixed body, for the jobs' error paths.</summary>
+    internal sealed class FakeServer : IDisposable
+    {
+        public const string Url = "http://127.0.0.1:18099";
+        private readonly HttpListener _listener = new HttpListener();
+
+        public FakeServer(string answer)
+        {
+            _listener.Prefixes.Add(Url + "/");
+            _listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = _listener.GetContext();
+                        byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
         }
     }
 }
