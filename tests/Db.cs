@@ -53,6 +53,12 @@ namespace TelneNor.Tests
             return Cloud.ExecuteTable(sql);
         }
 
+        /// <summary>The rows of a query as text: columns joined by '/', rows by ','.</summary>
+        public static string Value(string sql)
+        {
+            return string.Join(",", Rows(sql).Rows.Cast<DataRow>().Select(r => string.Join("/", r.ItemArray)));
+        }
+
         public delegate bool Job(ref string smsg);
 
         /// <summary>

@@ -37,11 +37,6 @@ namespace TelneNor.Tests
             return requests.Select(r => JObject.Parse(r[3])["data"]).ToList();
         }
 
-        private static string Value(string sql)
-        {
-            return string.Join(",", Db.Rows(sql).Rows.Cast<System.Data.DataRow>().Select(r => string.Join("/", r.ItemArray)));
-        }
-
         [Fact]
         public void PostMtSpxxSendsItemsListedForMeituan()
         {
@@ -86,7 +81,7 @@ namespace TelneNor.Tests
             JToken data = Accepted(Run(S_CallMTSPXX.S_MTRefund), "POST_MEITUAN_REFUNDPARTIAL", 1)[0];
             Assert.Equal("555", (string)data["order_id"]);
             Assert.Equal(2m, (decimal)data["food_data"].Single()["count"]);
-            Assert.Equal("2", Value("select status from b2c_dhd"));
+            Assert.Equal("2", Db.Value("select status from b2c_dhd"));
         }
 
         [Fact]
@@ -100,7 +95,7 @@ namespace TelneNor.Tests
             Assert.Equal(new[] { "MT11/01", "MT11/0101", "MT12/01", "MT12/0101" }.OrderBy(s => s),
                 data.Select(d => d["app_poi_code"] + "/" + (d["secondary_category_code"] ?? d["category_code"])).OrderBy(s => s));
             Assert.Equal("水果", (string)data.First(d => d["secondary_category_code"] != null)["category_name"]);
-            Assert.Equal("01/2/0/10,0101/2/0/12", Value("select spfl, channel, status, tm from channel_mtspfl order by spfl"));
+            Assert.Equal("01/2/0/10,0101/2/0/12", Db.Value("select spfl, channel, status, tm from channel_mtspfl order by spfl"));
         }
 
         [Fact]
@@ -117,7 +112,7 @@ namespace TelneNor.Tests
             JToken net = data.Select(d => d["act_data"][0]).Single(a => (string)a["period"] == "7:0-19:30");
             Assert.Equal(new[] { "101", "4.5", "2", "5", S_CallMTSPXX.GetTimeStamp(new DateTime(2026, 12, 1)) },
                 new[] { (string)net["app_food_code"], (string)net["act_price"], (string)net["order_limit"], (string)net["day_limit"], (string)net["start_time"] });
-            Assert.Equal("1/11/5/1/101,2/11/5/99/101", Value("select jlbh, fdbh, channel, zklx, sp_id from channel_cxd order by jlbh"));
+            Assert.Equal("1/11/5/1/101,2/11/5/99/101", Db.Value("select jlbh, fdbh, channel, zklx, sp_id from channel_cxd order by jlbh"));
             Accepted(Run(S_CallMTSPXX.S_MTRetailDiscount), "", 0);
         }
 
@@ -168,7 +163,7 @@ namespace TelneNor.Tests
             List<JToken> data = Accepted(Run(S_CallMTSPXX.S_POSTWXSPFL), "/index.php/bf/goodsCat/save", 2);
             Assert.Equal(new[] { "01", "02" }, data.Select(d => (string)d["SPFL"]).OrderBy(s => s));
             Assert.Equal(HttpUtility.UrlEncode("水果"), (string)data.Single(d => (string)d["SPFL"] == "01")["NAME"]);
-            Assert.Equal("01/10,02/12,03/5", Value("select spfl, tm from channel_spfl order by spfl"));
+            Assert.Equal("01/10,02/12,03/5", Db.Value("select spfl, tm from channel_spfl order by spfl"));
         }
 
         [Fact]
@@ -178,7 +173,7 @@ namespace TelneNor.Tests
             Db.Insert("b2c_mddy", new { MDID = 12, MDMC = "二号店" });
             List<JToken> data = Accepted(Run(S_CallMTSPXX.S_POSTWXMDDY), "/index.php/bf/store/save", 2);
             Assert.Equal(new[] { "11/MT11", "12/" }, data.Select(d => d["MDID"] + "/" + d["CHANNEL_STOREID"]).OrderBy(s => s));
-            Assert.Equal("11/2/0,12/2/0", Value("select fdbh, channel, status from channel_mddy order by fdbh"));
+            Assert.Equal("11/2/0,12/2/0", Db.Value("select fdbh, channel, status from channel_mddy order by fdbh"));
             Accepted(Run(S_CallMTSPXX.S_POSTWXMDDY), "", 0);
         }
 
@@ -194,7 +189,7 @@ namespace TelneNor.Tests
             Assert.Equal(new[] { "7", "690123", HttpUtility.UrlEncode("大") }, new[] { (string)sku["stock"], (string)sku["upc"], (string)sku["spec"] });
             JToken property = data["properties"].Single();
             Assert.Equal(HttpUtility.UrlEncode("颜色") + "=" + HttpUtility.UrlEncode("红"), property["property_name"] + "=" + property["values"]);
-            Assert.Equal("101/11/2/0/500", Value("select xsmsp_id, fdbh, channel, status, tm from channel_item_wx"));
+            Assert.Equal("101/11/2/0/500", Db.Value("select xsmsp_id, fdbh, channel, status, tm from channel_item_wx"));
         }
 
         [Fact]
@@ -205,7 +200,7 @@ namespace TelneNor.Tests
             Db.Insert("channel_item_wx", new { XSMSP_ID = 101, FDBH = 11, CHANNEL = 2, STATUS = 0, TM = 500 });
             JToken data = Accepted(Run(S_CallMTSPXX.S_DELEWXSPXX), "/index.php/bf/goods/del", 1)[0];
             Assert.Equal(new[] { "101", "11", "1" }, new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["sold_out"] });
-            Assert.Equal("1", Value("select status from channel_item_wx"));
+            Assert.Equal("1", Db.Value("select status from channel_item_wx"));
         }
     }
 }
