@@ -5,4 +5,4 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 bash "$root/stubs/up.sh"
-LANG=zh_CN.GBK MONO_IOMAP=all exec mono "$root/example/bin/Release/net48/Example.exe" "$@"
+LANG=zh_CN.GBK exec mono "$root/example/bin/Release/net48/Example.exe" "$@"
