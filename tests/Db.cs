@@ -78,6 +78,16 @@ namespace TelneNor.Tests
             }
         }
 
+        /// <summary>Runs a job that must succeed, and returns its requests.</summary>
+        public static List<string[]> Run(Job job)
+        {
+            bool ok;
+            string smsg;
+            List<string[]> requests = Run(job, out ok, out smsg);
+            Assert.True(ok, smsg);
+            return requests;
+        }
+
         /// <summary>Points a job class's server setting elsewhere until disposed.</summary>
         public static IDisposable Redirect(Type job, string field, string url)
         {

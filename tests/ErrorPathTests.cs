@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Xunit;
 
 namespace TelneNor.Tests
@@ -63,22 +62,13 @@ namespace TelneNor.Tests
         {
             Db.Insert("channel_item", new { XSMSP_ID = 101, FDBH = 11, TM = 500, STATUS = 1 });
             Db.Insert("channel_item_wx", new { XSMSP_ID = 101, FDBH = 11, CHANNEL = 2, STATUS = 0, TM = 501 });
-            Assert.Empty(Requests(S_CallMTSPXX.S_POSTMTSPXX));
-            Assert.Empty(Requests(S_CallMTSPXX.S_POSTWXSPXX));
+            Assert.Empty(Db.Run(S_CallMTSPXX.S_POSTMTSPXX));
+            Assert.Empty(Db.Run(S_CallMTSPXX.S_POSTWXSPXX));
             Db.Clear("channel_item", "channel_item_wx");
             Db.Insert("channel_item", new { XSMSP_ID = 101, FDBH = 11, TM = 499, STATUS = 1 });
             Db.Insert("channel_item_wx", new { XSMSP_ID = 101, FDBH = 11, CHANNEL = 2, STATUS = 0, TM = 499 });
-            Assert.Single(Requests(S_CallMTSPXX.S_POSTMTSPXX));
-            Assert.Single(Requests(S_CallMTSPXX.S_POSTWXSPXX));
-        }
-
-        private static List<string[]> Requests(Db.Job job)
-        {
-            bool ok;
-            string smsg;
-            List<string[]> requests = Db.Run(job, out ok, out smsg);
-            Assert.True(ok, smsg);
-            return requests;
+            Assert.Single(Db.Run(S_CallMTSPXX.S_POSTMTSPXX));
+            Assert.Single(Db.Run(S_CallMTSPXX.S_POSTWXSPXX));
         }
     }
 }

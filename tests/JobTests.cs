@@ -15,15 +15,6 @@ namespace TelneNor.Tests
             Seed.Empty();
         }
 
-        private static List<string[]> Run(Db.Job job)
-        {
-            bool ok;
-            string smsg;
-            List<string[]> requests = Db.Run(job, out ok, out smsg);
-            Assert.True(ok, smsg);
-            return requests;
-        }
-
         /// <summary>Every request went to op (or path), and the stand-in accepted it.</summary>
         private static List<JToken> Accepted(List<string[]> requests, string op, int count)
         {
@@ -42,7 +33,7 @@ namespace TelneNor.Tests
         {
             Seed.Store();
             Seed.Item(16);
-            JToken data = Accepted(Run(S_CallMTSPXX.S_POSTMTSPXX), "POSTMEITUANSPXX", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_POSTMTSPXX), "POSTMEITUANSPXX", 1)[0];
             Assert.Equal(new[] { "101", "MT11", "11", "500" }, new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["fdbh"], (string)data["tm"] });
         }
 
@@ -50,7 +41,7 @@ namespace TelneNor.Tests
         public void PostMtMddySendsEveryStore()
         {
             Seed.Store();
-            JToken data = Accepted(Run(S_CallMTSPXX.S_POSTMTMDDY), "POST.MEITUAN.POI", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_POSTMTMDDY), "POST.MEITUAN.POI", 1)[0];
             Assert.Equal(new[] { "11", "一号店", "7:00-19:00", "0" }, new[] { (string)data["app_poi_code"], (string)data["name"], (string)data["shipping_time"], (string)data["is_online"] });
         }
 
@@ -59,7 +50,7 @@ namespace TelneNor.Tests
         {
             Db.Insert("meituanorder", new { ORDER_ID = 9001, STATUS = 2 });
             Db.Insert("meituanorder", new { ORDER_ID = 9002, STATUS = 1 });
-            Assert.Equal("9001", (string)Accepted(Run(S_CallMTSPXX.S_MTSUREORDER), "GET_MEITUAN_STORESURE", 1)[0]["order_id"]);
+            Assert.Equal("9001", (string)Accepted(Db.Run(S_CallMTSPXX.S_MTSUREORDER), "GET_MEITUAN_STORESURE", 1)[0]["order_id"]);
         }
 
         [Fact]
@@ -68,7 +59,7 @@ namespace TelneNor.Tests
             Seed.Store();
             Seed.Item(4);
             Db.Insert("channel_item", new { XSMSP_ID = 101, FDBH = 11, TM = 400, STATUS = 1 });
-            JToken data = Accepted(Run(S_CallMTSPXX.S_DELEMTSPXX), "BFPLAT.MEITUAN.DELETEFOOD", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_DELEMTSPXX), "BFPLAT.MEITUAN.DELETEFOOD", 1)[0];
             Assert.Equal(new[] { "101", "MT11" }, new[] { (string)data["app_food_code"], (string)data["app_poi_code"] });
         }
 
@@ -78,7 +69,7 @@ namespace TelneNor.Tests
             Db.Insert("b2c_dhd", new { JLBH = 1, CHANNEL_JLBH = 555, STATUS = 1 });
             Db.Insert("b2c_dhditem", new { JLBH = 1, SP_ID = 101, SPSL = 3 });
             Db.Insert("mtdetail", new { ORDER_ID = 555, APP_FOOD_CODE = 101, QUANTITY = 5 });
-            JToken data = Accepted(Run(S_CallMTSPXX.S_MTRefund), "POST_MEITUAN_REFUNDPARTIAL", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_MTRefund), "POST_MEITUAN_REFUNDPARTIAL", 1)[0];
             Assert.Equal("555", (string)data["order_id"]);
             Assert.Equal(2m, (decimal)data["food_data"].Single()["count"]);
             Assert.Equal("2", Db.Value("select status from b2c_dhd"));
@@ -91,7 +82,7 @@ namespace TelneNor.Tests
             Seed.Store(12);
             Db.Insert("b2c_spfl", new { SPFL = "01", NAME = "水果", TM = 10 });
             Db.Insert("b2c_spfl", new { SPFL = "0101", NAME = "苹果", TM = 12 });
-            List<JToken> data = Accepted(Run(S_CallMTSPXX.S_POSTMTSPFL), "POSTMEITUANSPFL", 4);
+            List<JToken> data = Accepted(Db.Run(S_CallMTSPXX.S_POSTMTSPFL), "POSTMEITUANSPFL", 4);
             Assert.Equal(new[] { "MT11/01", "MT11/0101", "MT12/01", "MT12/0101" }.OrderBy(s => s),
                 data.Select(d => d["app_poi_code"] + "/" + (d["secondary_category_code"] ?? d["category_code"])).OrderBy(s => s));
             Assert.Equal("水果", (string)data.First(d => d["secondary_category_code"] != null)["category_name"]);
@@ -108,12 +99,12 @@ namespace TelneNor.Tests
             Db.Insert("dmcxd", new { JLBH = 2, ZKLX = 1, STATUS = 2, RQ1 = new DateTime(2026, 12, 1), RQ2 = new DateTime(2026, 12, 2) });
             Db.Insert("dmcxd_cxsd", new { JLBH = 2, HOUR_BEGIN = 8, MINUTE_BEGIN = 0, HOUR_END = 20, MINUTE_END = 0 });
             Db.Insert("dmcxd_sp", new { JLBH = 2, FDBH = 11, SP_ID = 101, VAL_INT1 = 1, VAL_INT2 = 3, VAL_FLOAT3 = 3.5 });
-            List<JToken> data = Accepted(Run(S_CallMTSPXX.S_MTRetailDiscount), "BFPLAT.MEITUAN.CREATERETAILDISCOUNT", 2);
+            List<JToken> data = Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "BFPLAT.MEITUAN.CREATERETAILDISCOUNT", 2);
             JToken net = data.Select(d => d["act_data"][0]).Single(a => (string)a["period"] == "7:0-19:30");
             Assert.Equal(new[] { "101", "4.5", "2", "5", S_CallMTSPXX.GetTimeStamp(new DateTime(2026, 12, 1)) },
                 new[] { (string)net["app_food_code"], (string)net["act_price"], (string)net["order_limit"], (string)net["day_limit"], (string)net["start_time"] });
             Assert.Equal("1/11/5/1/101,2/11/5/99/101", Db.Value("select jlbh, fdbh, channel, zklx, sp_id from channel_cxd order by jlbh"));
-            Accepted(Run(S_CallMTSPXX.S_MTRetailDiscount), "", 0);
+            Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "", 0);
         }
 
         [Theory]
@@ -121,13 +112,13 @@ namespace TelneNor.Tests
         [InlineData("S_YLPRINT", "BFPLAT.YLCLOUD.PRINT")]
         public void YlCloudCallsAreAccepted(string job, string op)
         {
-            Accepted(Run((Db.Job)Delegate.CreateDelegate(typeof(Db.Job), typeof(S_CallMTSPXX), job)), op, 1);
+            Accepted(Db.Run((Db.Job)Delegate.CreateDelegate(typeof(Db.Job), typeof(S_CallMTSPXX), job)), op, 1);
         }
 
         [Fact]
         public void PushSpxxAsksForTheConfiguredChannel()
         {
-            Assert.Equal("MEITUAN", (string)Accepted(Run(S_CallPushSPXX.S_POSTMTSPXX), "TELVOTIX.B2C.GOODSINFO.GET", 1)[0]["channel"]);
+            Assert.Equal("MEITUAN", (string)Accepted(Db.Run(S_CallPushSPXX.S_POSTMTSPXX), "TELVOTIX.B2C.GOODSINFO.GET", 1)[0]["channel"]);
         }
 
         [Theory]
@@ -147,7 +138,7 @@ namespace TelneNor.Tests
                 for (int s = 1; s <= n + 1; s++)
                     Db.Insert("b2c_dhdzt", new { JLBH = n, STEP = s, IPSTR = "10.0.0." + n, CZR = "TB", CZRMC = "淘宝", FLAG = s <= n ? 1 : 0 });
             }
-            JToken data = Accepted(Run((Db.Job)Delegate.CreateDelegate(typeof(Db.Job), type, method)), op, 1)[0];
+            JToken data = Accepted(Db.Run((Db.Job)Delegate.CreateDelegate(typeof(Db.Job), type, method)), op, 1)[0];
             Assert.Equal(new[] { step.ToString(), (1000 + step).ToString(), "TB", "淘宝" },
                 new[] { (string)data["jlbh"], (string)data["channelJLBH"], (string)data["channel"], (string)data["channelName"] });
         }
@@ -160,7 +151,7 @@ namespace TelneNor.Tests
             Db.Insert("b2c_spfl", new { SPFL = "03", NAME = "肉", TM = 5 });
             Db.Insert("channel_spfl", new { SPFL = "02", CHANNEL = 2, STATUS = 0, TM = 11 });
             Db.Insert("channel_spfl", new { SPFL = "03", CHANNEL = 2, STATUS = 0, TM = 5 });
-            List<JToken> data = Accepted(Run(S_CallMTSPXX.S_POSTWXSPFL), "/index.php/bf/goodsCat/save", 2);
+            List<JToken> data = Accepted(Db.Run(S_CallMTSPXX.S_POSTWXSPFL), "/index.php/bf/goodsCat/save", 2);
             Assert.Equal(new[] { "01", "02" }, data.Select(d => (string)d["SPFL"]).OrderBy(s => s));
             Assert.Equal(HttpUtility.UrlEncode("水果"), (string)data.Single(d => (string)d["SPFL"] == "01")["NAME"]);
             Assert.Equal("01/10,02/12,03/5", Db.Value("select spfl, tm from channel_spfl order by spfl"));
@@ -171,10 +162,10 @@ namespace TelneNor.Tests
         {
             Seed.Store(11);
             Db.Insert("b2c_mddy", new { MDID = 12, MDMC = "二号店" });
-            List<JToken> data = Accepted(Run(S_CallMTSPXX.S_POSTWXMDDY), "/index.php/bf/store/save", 2);
+            List<JToken> data = Accepted(Db.Run(S_CallMTSPXX.S_POSTWXMDDY), "/index.php/bf/store/save", 2);
             Assert.Equal(new[] { "11/MT11", "12/" }, data.Select(d => d["MDID"] + "/" + d["CHANNEL_STOREID"]).OrderBy(s => s));
             Assert.Equal("11/2/0,12/2/0", Db.Value("select fdbh, channel, status from channel_mddy order by fdbh"));
-            Accepted(Run(S_CallMTSPXX.S_POSTWXMDDY), "", 0);
+            Accepted(Db.Run(S_CallMTSPXX.S_POSTWXMDDY), "", 0);
         }
 
         [Fact]
@@ -182,7 +173,7 @@ namespace TelneNor.Tests
         {
             Seed.Store();
             Seed.Item(4);
-            JToken data = Accepted(Run(S_CallMTSPXX.S_POSTWXSPXX), "/index.php/bf/goods/save", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_POSTWXSPXX), "/index.php/bf/goods/save", 1)[0];
             Assert.Equal(new[] { "101", "11", "2", "http://127.0.0.1:18081/pic/a.jpg", "01" },
                 new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["min_num"], (string)data["picture"], (string)data["categorycode"] });
             JToken sku = data["skus"].Single();
@@ -198,7 +189,7 @@ namespace TelneNor.Tests
             Seed.Store();
             Seed.Item(16);
             Db.Insert("channel_item_wx", new { XSMSP_ID = 101, FDBH = 11, CHANNEL = 2, STATUS = 0, TM = 500 });
-            JToken data = Accepted(Run(S_CallMTSPXX.S_DELEWXSPXX), "/index.php/bf/goods/del", 1)[0];
+            JToken data = Accepted(Db.Run(S_CallMTSPXX.S_DELEWXSPXX), "/index.php/bf/goods/del", 1)[0];
             Assert.Equal(new[] { "101", "11", "1" }, new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["sold_out"] });
             Assert.Equal("1", Db.Value("select status from channel_item_wx"));
         }
