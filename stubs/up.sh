@@ -12,9 +12,10 @@ for project in example stubs/Platform; do
 done
 bash "$root/stubs/db.sh"
 zhongtai=$(setting ZhongtaiServer)
-if ! (exec 3<>"/dev/tcp/127.0.0.1/${zhongtai##*:}") 2>/dev/null; then
+listening() { (exec 3<>"/dev/tcp/127.0.0.1/${zhongtai##*:}") 2>/dev/null; }
+if ! listening; then
   mkdir -p /tmp/telnenor
   setsid mono "$root/stubs/Platform/bin/Release/net48/Platform.exe" "$zhongtai" "$(setting WeixinServer)" \
     /tmp/telnenor/platform.log </dev/null >>/tmp/telnenor/platform.out 2>&1 &
-  for _ in $(seq 60); do (exec 3<>"/dev/tcp/127.0.0.1/${zhongtai##*:}") 2>/dev/null && break; sleep 0.5; done
+  for _ in $(seq 60); do listening && break; sleep 0.5; done
 fi

@@ -36,7 +36,8 @@ namespace TelneNor.Tests
 
         public static void Clear(params string[] tables)
         {
-            foreach (string table in tables) Cloud.ExecuteNonQuery("delete from " + table);
+            IDataProvider db = Cloud;
+            foreach (string table in tables) db.ExecuteNonQuery("delete from " + table);
         }
 
         /// <summary>Inserts one row: the properties of values are the columns.</summary>
