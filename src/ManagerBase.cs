@@ -138,10 +138,10 @@ namespace TelneNor
         /// </summary>
         public string UpdateBHZTFD(string TblName, int fdbh)
         {
-            int rec_num = int.Parse(UpdateBHZT(TblName));
+            long rec_num = int.Parse(UpdateBHZT(TblName));
             // Prefixes the counter with the store number in the digits above seven; store 12 with
-            // counter 345 gives 120000345. The int overflows once fdbh reaches 215.
-            rec_num = fdbh * 10000000 + rec_num;
+            // counter 345 gives 120000345, and store 215 with counter 1 gives 2150000001.
+            rec_num = fdbh * 10000000L + rec_num;
 
             return rec_num.ToString();
         }
