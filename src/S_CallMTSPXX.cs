@@ -691,6 +691,7 @@ namespace TelneNor
                     postdata_spxx.description = HttpUtility.UrlEncode(row["description"].ToString(), System.Text.Encoding.UTF8);
                     postdata_spxx.price = row["price"].ToString();
                     postdata_spxx.min_num = row["min_num"].ToString();
+                    postdata_spxx.box_price = row["box_price"].ToString();
                     postdata_spxx.picture = row["picture"].ToString();
                     postdata_spxx.weight = row["weight"].ToString();
                     postdata_spxx.erpspcode = row["erpspcode"].ToString();

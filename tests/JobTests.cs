@@ -174,8 +174,8 @@ namespace TelneNor.Tests
             Seed.Store();
             Seed.Item(4);
             JToken data = Accepted(Db.Run(S_CallMTSPXX.S_POSTWXSPXX), "/index.php/bf/goods/save", 1)[0];
-            Assert.Equal(new[] { "101", "11", "2", "http://127.0.0.1:18081/pic/a.jpg", "01" },
-                new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["min_num"], (string)data["picture"], (string)data["categorycode"] });
+            Assert.Equal(new[] { "101", "11", "2", "0.5", "http://127.0.0.1:18081/pic/a.jpg", "01" },
+                new[] { (string)data["app_food_code"], (string)data["app_poi_code"], (string)data["min_num"], (string)data["box_price"], (string)data["picture"], (string)data["categorycode"] });
             JToken sku = data["skus"].Single();
             Assert.Equal(new[] { "7", "690123", HttpUtility.UrlEncode("大") }, new[] { (string)sku["stock"], (string)sku["upc"], (string)sku["spec"] });
             JToken property = data["properties"].Single();

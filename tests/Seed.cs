@@ -42,6 +42,7 @@ namespace TelneNor.Tests
             Db.Insert("spsxdef", new { SXID = 6, SXMC = "颜色" });
             Db.Insert("spxsm_sx", new { XSMSP_ID = 101, SXID = 6, SXNR = "红" });
             Db.Insert("spxsm_sx", new { XSMSP_ID = 101, SXID = 15, SXNR = "2" });
+            Db.Insert("spxsm_sx", new { XSMSP_ID = 101, SXID = 13, SXNR = "0.5" });
         }
     }
 }
