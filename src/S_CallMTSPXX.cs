@@ -1036,11 +1036,10 @@ namespace TelneNor
         /// </summary>
         public static string GetTimeStamp(DateTime date)
         {
-            // Counts whole seconds from 1970-01-01 without converting the time zone: the
-            // DateTime's own clock value is used as is, so a local time gives a value offset by
-            // the local UTC offset. Convert.ToInt64 rounds half-seconds to even, so 1970-01-01
-            // 00:00:01.5 gives "2".
-            return Convert.ToInt64((date - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // Counts whole seconds from 1970-01-01 UTC: the date is converted to UTC first, and a
+            // date of unspecified kind counts as local time. Convert.ToInt64 rounds half-seconds
+            // to even, so 1970-01-01 00:00:01.5 UTC gives "2".
+            return Convert.ToInt64((date.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
         private static string ComputeMD5(string data)
         {

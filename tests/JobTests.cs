@@ -101,8 +101,8 @@ namespace TelneNor.Tests
             Db.Insert("dmcxd_sp", new { JLBH = 2, FDBH = 11, SP_ID = 101, VAL_INT1 = 1, VAL_INT2 = 3, VAL_FLOAT3 = 3.5 });
             List<JToken> data = Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "BFPLAT.MEITUAN.CREATERETAILDISCOUNT", 2);
             JToken net = data.Select(d => d["act_data"][0]).Single(a => (string)a["period"] == "7:0-19:30");
-            Assert.Equal(new[] { "101", "4.5", "2", "5", S_CallMTSPXX.GetTimeStamp(new DateTime(2026, 12, 1)) },
-                new[] { (string)net["app_food_code"], (string)net["act_price"], (string)net["order_limit"], (string)net["day_limit"], (string)net["start_time"] });
+            Assert.Equal(new[] { "101", "4.5", "2", "5", new DateTimeOffset(new DateTime(2026, 12, 1)).ToUnixTimeSeconds().ToString(), new DateTimeOffset(new DateTime(2026, 12, 31)).ToUnixTimeSeconds().ToString() },
+                new[] { (string)net["app_food_code"], (string)net["act_price"], (string)net["order_limit"], (string)net["day_limit"], (string)net["start_time"], (string)net["end_time"] });
             Assert.Equal("1/11/5/1/101,2/11/5/99/101", Db.Value("select jlbh, fdbh, channel, zklx, sp_id from channel_cxd order by jlbh"));
             Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "", 0);
         }
