@@ -48,9 +48,9 @@ namespace TelneNor.Tests
         [Fact]
         public void MtSureOrderConfirmsOrdersInStatus2()
         {
-            Db.Insert("meituanorder", new { ORDER_ID = 9001, STATUS = 2 });
-            Db.Insert("meituanorder", new { ORDER_ID = 9002, STATUS = 1 });
-            Assert.Equal("9001", (string)Accepted(Db.Run(S_CallMTSPXX.S_MTSUREORDER), "GET_MEITUAN_STORESURE", 1)[0]["order_id"]);
+            Db.Insert("meituanorder", new { ORDER_ID = 27061900338318741, STATUS = 2 });
+            Db.Insert("meituanorder", new { ORDER_ID = 27061900338318742, STATUS = 1 });
+            Assert.Equal("27061900338318741", (string)Accepted(Db.Run(S_CallMTSPXX.S_MTSUREORDER), "GET_MEITUAN_STORESURE", 1)[0]["order_id"]);
         }
 
         [Fact]
@@ -66,11 +66,11 @@ namespace TelneNor.Tests
         [Fact]
         public void MtRefundSendsShortfallsAndMovesTheOrderOn()
         {
-            Db.Insert("b2c_dhd", new { JLBH = 1, CHANNEL_JLBH = 555, STATUS = 1 });
+            Db.Insert("b2c_dhd", new { JLBH = 1, CHANNEL_JLBH = 27061900338318741, STATUS = 1 });
             Db.Insert("b2c_dhditem", new { JLBH = 1, SP_ID = 101, SPSL = 3 });
-            Db.Insert("mtdetail", new { ORDER_ID = 555, APP_FOOD_CODE = 101, QUANTITY = 5 });
+            Db.Insert("mtdetail", new { ORDER_ID = 27061900338318741, APP_FOOD_CODE = 101, QUANTITY = 5 });
             JToken data = Accepted(Db.Run(S_CallMTSPXX.S_MTRefund), "POST_MEITUAN_REFUNDPARTIAL", 1)[0];
-            Assert.Equal("555", (string)data["order_id"]);
+            Assert.Equal("27061900338318741", (string)data["order_id"]);
             Assert.Equal(2m, (decimal)data["food_data"].Single()["count"]);
             Assert.Equal("2", Db.Value("select status from b2c_dhd"));
         }
@@ -134,12 +134,12 @@ namespace TelneNor.Tests
             // Order n has flagged steps 1..n and an unflagged step n+1.
             foreach (int n in new[] { 1, 3, 4, 5, 6, 7, 8 })
             {
-                Db.Insert("b2c_dhd", new { JLBH = n, CHANNEL_JLBH = 1000 + n, STATUS = 1 });
+                Db.Insert("b2c_dhd", new { JLBH = n, CHANNEL_JLBH = 1234567890123456000 + n, STATUS = 1 });
                 for (int s = 1; s <= n + 1; s++)
                     Db.Insert("b2c_dhdzt", new { JLBH = n, STEP = s, IPSTR = "10.0.0." + n, CZR = "TB", CZRMC = "淘宝", FLAG = s <= n ? 1 : 0 });
             }
             JToken data = Accepted(Db.Run((Db.Job)Delegate.CreateDelegate(typeof(Db.Job), type, method)), op, 1)[0];
-            Assert.Equal(new[] { step.ToString(), (1000 + step).ToString(), "TB", "淘宝" },
+            Assert.Equal(new[] { step.ToString(), (1234567890123456000 + step).ToString(), "TB", "淘宝" },
                 new[] { (string)data["jlbh"], (string)data["channelJLBH"], (string)data["channel"], (string)data["channelName"] });
         }
 
