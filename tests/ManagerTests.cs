@@ -33,7 +33,7 @@ namespace TelneNor.Tests
             Assert.Equal("120000002", manager.UpdateBHZTFD("B2C_DHD", 12));
             Assert.Equal("1", manager.UpdateBHZTFD("o'brien", 0));
             Assert.Equal("3", manager.UpdateBHZTFD("b2c_dhd", 0));
-            Assert.Equal("2150000004", manager.UpdateBHZTFD("b2c_dhd", 215));
+            Assert.Equal("2150000001", manager.UpdateBHZTFD("b2c_thd", 215));
         }
 
         [Fact]
