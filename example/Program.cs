@@ -22,7 +22,7 @@ namespace Example
             object[] call = { "" };
             bool ok = (bool)job.Invoke(null, call);
             Console.WriteLine(ok + " " + call[0]);
-            if (args[0] == "S_CallTaoBaoMessage.TaoBaoMessageGet")
+            if (ok && args[0] == "S_CallTaoBaoMessage.TaoBaoMessageGet")
                 Console.In.ReadToEnd();
             return ok ? 0 : 1;
         }

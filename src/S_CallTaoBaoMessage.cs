@@ -26,10 +26,6 @@ namespace TelneNor
         /// <returns></returns>
         public static bool TaoBaoMessageGet(ref string smsg)
         {
-            // Captured by the handler and shared across all messages. A topic not matched by the
-            // switch keeps the previous message's result, so it is confirmed or failed to match
-            // that earlier message.
-            bool reInfo = false;
             try
             {
                 // The client is local and is never stored or disposed, so the connection's
@@ -43,6 +39,9 @@ namespace TelneNor
                         string topic = e.Message.Topic;//消息类型
                         string content = e.Message.Content;//消息内容
                         string smsgsmsg = string.Empty;
+                        // Each message starts unhandled, so a topic not matched by the switch is
+                        // failed.
+                        bool reInfo = false;
                         switch (topic)
                         {
                            // Each case converts the feed payload into the platform's parameter
@@ -110,9 +109,10 @@ namespace TelneNor
                 // Only errors from creating or connecting the client reach here. Handler errors
                 // are caught inside the handler.
                 CreateLogMsg("D:\\taobao\\tmall_taobao_message_get", "获取淘宝消息4", "TaoBaoMessageGet", "ws://mc.api.taobao.com/", ex.Message, ex.Message);
-
+                smsg = ex.Message;
+                return false;
             }
-            // Always returns true, even when connecting failed, and smsg is never set.
+            // Returns true once the client is connected.
             bool success = true;
             return success;
         }

@@ -72,7 +72,38 @@ namespace TelneNor.Tests
             }
             Assert.True(WaitFor(() => !File.Exists(unsent)), "a failed message is handed again once the platform is back");
             Assert.True(File.Exists(bad));
+            string unknown = Put("6", "taobao_trade_TradeClose", "{\"tid\":6006}");
+            Thread.Sleep(2500);
+            Assert.True(File.Exists(unknown), "a topic the relay doesn't handle is failed, whatever the message before it");
             File.Delete(bad);
+            File.Delete(unknown);
+        }
+
+        [Fact]
+        public void AFeedThatCantBeReachedIsReported()
+        {
+            // The job starts in a domain of its own, whose settings name a feed folder that can't be made.
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(Folder, "/dev/null/feed"));
+            AppDomain domain = AppDomain.CreateDomain("feed", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(StartFeed);
+                Assert.False((bool)domain.GetData("ok"));
+                Assert.NotEqual("", domain.GetData("smsg"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
+
+        private static void StartFeed()
+        {
+            string smsg = "";
+            AppDomain.CurrentDomain.SetData("ok", S_CallTaoBaoMessage.TaoBaoMessageGet(ref smsg));
+            AppDomain.CurrentDomain.SetData("smsg", smsg);
         }
     }
 }
