@@ -856,19 +856,19 @@ namespace TelneNor
             {
                 DataProvider.IDataProvider myDataProvider = BaseCon.GetDataprovider(DbConnection.BFB2C);
                 // First branch: net promotions (cxdnet) that are of type 1 and approved (status 2)
-                // and have no CHANNEL_CXD record for channel 5. Second branch: store promotions
-                // (dmcxd), labelled with zklx 99 so both kinds can share CHANNEL_CXD without their
-                // ids colliding.
-                string SQL = "select a.zklx,d.fdbh,d.jlbh, e.channel_storeid,d.sp_id,a.rq1,a.rq2,d.val_int1,d.val_int2,c.HOUR_BEGIN||':'||c.MINUTE_BEGIN begin,c.HOUR_END||':'||c.MINUTE_END end,d.val_float1,d.val_float2,d.val_float3  from cxdnet a,cxdnet_cxsd  c,cxdnet_sp d,b2c_mddy y,bfplat_channel_group yy, bfplat_store e where d.fdbh=y.mdid and y.channel_groupid=yy.group_id and yy.channel_code=e.channel_code and a.jlbh=c.jlbh and a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.zklx=1 and a.status=2 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CHANNEL=5 and zklx=1)   ";
+                // for each item with no CHANNEL_CXD record for channel 5. Second branch: store
+                // promotions (dmcxd), labelled with zklx 99 so both kinds can share CHANNEL_CXD
+                // without their ids colliding.
+                string SQL = "select a.zklx,d.fdbh,d.jlbh, e.channel_storeid,d.sp_id,a.rq1,a.rq2,d.val_int1,d.val_int2,c.HOUR_BEGIN||':'||c.MINUTE_BEGIN begin,c.HOUR_END||':'||c.MINUTE_END end,d.val_float1,d.val_float2,d.val_float3  from cxdnet a,cxdnet_cxsd  c,cxdnet_sp d,b2c_mddy y,bfplat_channel_group yy, bfplat_store e where d.fdbh=y.mdid and y.channel_groupid=yy.group_id and yy.channel_code=e.channel_code and a.jlbh=c.jlbh and a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.zklx=1 and a.status=2 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CXD.SP_ID=D.SP_ID AND CHANNEL=5 and zklx=1)   ";
                 SQL += " union ";
-                SQL += " select 99 zklx,d.fdbh,d.jlbh, e.channel_storeid,d.sp_id,a.rq1,a.rq2,d.val_int1,d.val_int2,c.HOUR_BEGIN||':'||c.MINUTE_BEGIN begin,c.HOUR_END||':'||c.MINUTE_END end,d.val_float1,d.val_float2,d.val_float3  from dmcxd a,dmcxd_cxsd  c,b2c_mddy y,bfplat_channel_group yy,dmcxd_sp d,bfplat_store e where D.FDBH=Y.MDID AND y.channel_groupid=yy.group_id and yy.channel_code=e.channel_code and  a.jlbh=c.jlbh and a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.zklx=1 and a.status=2 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CHANNEL=5 and zklx=99)  ";
+                SQL += " select 99 zklx,d.fdbh,d.jlbh, e.channel_storeid,d.sp_id,a.rq1,a.rq2,d.val_int1,d.val_int2,c.HOUR_BEGIN||':'||c.MINUTE_BEGIN begin,c.HOUR_END||':'||c.MINUTE_END end,d.val_float1,d.val_float2,d.val_float3  from dmcxd a,dmcxd_cxsd  c,b2c_mddy y,bfplat_channel_group yy,dmcxd_sp d,bfplat_store e where D.FDBH=Y.MDID AND y.channel_groupid=yy.group_id and yy.channel_code=e.channel_code and  a.jlbh=c.jlbh and a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.zklx=1 and a.status=2 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CXD.SP_ID=D.SP_ID AND CHANNEL=5 and zklx=99)  ";
                 DataTable dt_item = myDataProvider.ExecuteTable(SQL);
 
                 // Distinct store / promotion / type keys for the same selection. They drive the
                 // outer loop, and the detail rows are looked up under each key.
-                SQL = "select  d.fdbh,d.jlbh jlbh,a.zklx from cxdnet a,cxdnet_sp d,B2C_MDDY Y,BFPLAT_CHANNEL_GROUP YY, bfplat_store e where D.FDBH=Y.MDID AND Y.CHANNEL_GROUPID=YY.GROUP_ID AND YY.CHANNEL_CODE=E.CHANNEL_CODE AND a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.status=2 and a.zklx=1 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CHANNEL=5 and zklx=1) group by d.jlbh,d.fdbh ,a.zklx ";
+                SQL = "select  d.fdbh,d.jlbh jlbh,a.zklx from cxdnet a,cxdnet_sp d,B2C_MDDY Y,BFPLAT_CHANNEL_GROUP YY, bfplat_store e where D.FDBH=Y.MDID AND Y.CHANNEL_GROUPID=YY.GROUP_ID AND YY.CHANNEL_CODE=E.CHANNEL_CODE AND a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.status=2 and a.zklx=1 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CXD.SP_ID=D.SP_ID AND CHANNEL=5 and zklx=1) group by d.jlbh,d.fdbh ,a.zklx ";
                 SQL += " union ";
-                SQL += " select  d.fdbh,d.jlbh jlbh,99 zklx from DMCXD a,DMCXD_sp d,B2C_MDDY Y,BFPLAT_CHANNEL_GROUP YY,bfplat_store e where D.FDBH=Y.MDID AND Y.CHANNEL_GROUPID=YY.GROUP_ID AND YY.CHANNEL_CODE=E.CHANNEL_CODE AND a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.status=2 and a.zklx=1 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CHANNEL=5 and zklx=99) group by d.jlbh,d.fdbh  ";
+                SQL += " select  d.fdbh,d.jlbh jlbh,99 zklx from DMCXD a,DMCXD_sp d,B2C_MDDY Y,BFPLAT_CHANNEL_GROUP YY,bfplat_store e where D.FDBH=Y.MDID AND Y.CHANNEL_GROUPID=YY.GROUP_ID AND YY.CHANNEL_CODE=E.CHANNEL_CODE AND a.jlbh=d.jlbh and d.fdbh=e.erp_storeid and a.status=2 and a.zklx=1 AND NOT EXISTS (SELECT 1 FROM CHANNEL_CXD CXD WHERE CXD.JLBH=D.JLBH AND CXD.FDBH=D.FDBH AND CXD.SP_ID=D.SP_ID AND CHANNEL=5 and zklx=99) group by d.jlbh,d.fdbh  ";
                 DataTable dt = myDataProvider.ExecuteTable(SQL);
                 POSTMODEL postdata = new POSTMODEL();
                 postdata.format = "json";
@@ -908,9 +908,8 @@ namespace TelneNor
                             JObject RetVal_Obj1 = JObject.Parse(RetVal_Obj["Data"].ToString());
                             if (RetVal_Obj["RetCode"].ToString() == "0")
                             {
-                                // The record is written per item. The NOT EXISTS filter works per
-                                // promotion and store, so once any one item succeeds the rest of
-                                // that promotion is not picked up again.
+                                // The record is written per item, and the NOT EXISTS filter skips
+                                // only the items recorded, so an item that failed is sent again.
                                 string SQL2 = "INSERT INTO CHANNEL_CXD (JLBH,FDBH,CHANNEL,PROCTIME, ZKLX,SP_ID) VALUES (" + row1["JLBH"].ToString() + "," + row1["FDBH"].ToString() + ",5,SYSDATE," + row1["ZKLX"].ToString() + "," + row1["sp_id"].ToString() + ") ";
                                 myDataProvider.ExecuteNonQuery(SQL2);
                             }

@@ -105,6 +105,9 @@ namespace TelneNor.Tests
                 new[] { (string)net["app_food_code"], (string)net["act_price"], (string)net["order_limit"], (string)net["day_limit"], (string)net["start_time"], (string)net["end_time"] });
             Assert.Equal("1/11/5/1/101,2/11/5/99/101", Db.Value("select jlbh, fdbh, channel, zklx, sp_id from channel_cxd order by jlbh"));
             Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "", 0);
+            // An item of the same promotion with no record yet, as after its push failed, is sent.
+            Db.Insert("cxdnet_sp", new { JLBH = 1, FDBH = 11, SP_ID = 102, VAL_INT1 = 2, VAL_INT2 = 5, VAL_FLOAT3 = 6.5 });
+            Assert.Equal("102", (string)Accepted(Db.Run(S_CallMTSPXX.S_MTRetailDiscount), "BFPLAT.MEITUAN.CREATERETAILDISCOUNT", 1)[0]["act_data"][0]["app_food_code"]);
         }
 
         [Theory]
