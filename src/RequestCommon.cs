@@ -43,6 +43,12 @@ namespace TelneNor
             }
             catch (Exception ex)
             {
+                // A WebException from an error status carries the open response: close it to free
+                // its connection.
+                if (ex is WebException && ((WebException)ex).Response != null)
+                {
+                    ((WebException)ex).Response.Close();
+                }
                 smsg = ex.Message;
                 return false;
             }
