@@ -41,9 +41,9 @@ namespace TelneNor
                     string channelName = dr1["CZRMC"].ToString();
                     string ip = dr1["IPSTR"].ToString();
                     string ss = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    // Values are not JSON-escaped, and the sign must be computed over this exact
-                    // string.
-                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":\"" + channel + "\",\"channelName\":\"" + channelName + "\",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
+                    // The channel and its name are JSON-escaped, and the sign must be computed
+                    // over this exact string.
+                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(channel) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(channelName) + ",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
                     string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
                     // Returns at the first failure. Nothing records which rows were sent, so they
                     // repeat next run.
@@ -91,9 +91,9 @@ namespace TelneNor
                     string channelName = dr1["CZRMC"].ToString();
                     string ip = dr1["IPSTR"].ToString();
                     string ss = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    // Values are not JSON-escaped, and the sign must be computed over this exact
-                    // string.
-                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":\"" + channel + "\",\"channelName\":\"" + channelName + "\",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
+                    // The channel and its name are JSON-escaped, and the sign must be computed
+                    // over this exact string.
+                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(channel) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(channelName) + ",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
                     string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
                     // Returns at the first failure. Rows already sent will be sent again next run.
                     if (!RequestCommon.sendpost(posturl + sign, data, ref rejson))
@@ -140,9 +140,9 @@ namespace TelneNor
                     string channelName = dr1["CZRMC"].ToString();
                     string ip = dr1["IPSTR"].ToString();
                     string ss = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    // Values are not JSON-escaped, and the sign must be computed over this exact
-                    // string.
-                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":\"" + channel + "\",\"channelName\":\"" + channelName + "\",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
+                    // The channel and its name are JSON-escaped, and the sign must be computed
+                    // over this exact string.
+                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(channel) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(channelName) + ",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
                     string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
                     // Returns at the first failure. Rows already sent will be sent again next run.
                     if (!RequestCommon.sendpost(posturl + sign, data, ref rejson))

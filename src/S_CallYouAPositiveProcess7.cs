@@ -43,9 +43,9 @@ namespace TelneNor
                     var ipstr = dr["ipstr"].ToString();
                     var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-                    // Values are concatenated without JSON escaping, so a quote in an operator
-                    // name would break the body. The same text is both signed and sent.
-                    var postdata = "{\"format\":\"json\",\"timestamp\":\"" + time + "\",\"data\":{" + "\"jlbh\":\"" + b2cjlbh + "\",\"channel\":\"" + czr + "\",\"channelName\":\"" + czrmc + "\",\"ip\":\"" + ipstr + "\",\"channelJLBH\":\"" + channelid + "\"}}";
+                    // The channel and operator name are JSON-escaped, so a quote in a name keeps
+                    // the body whole. The same text is both signed and sent.
+                    var postdata = "{\"format\":\"json\",\"timestamp\":\"" + time + "\",\"data\":{" + "\"jlbh\":\"" + b2cjlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(czr) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(czrmc) + ",\"ip\":\"" + ipstr + "\",\"channelJLBH\":\"" + channelid + "\"}}";
                     // The signature covers the exact body string, so any change to postdata must
                     // happen before this call.
                     var sign = Sign.GetSign(ZTSECRET, postdata);
