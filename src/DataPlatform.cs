@@ -175,6 +175,7 @@ namespace TelneNor
             }
             catch (Exception ex)
             {
+                throw;
             }
             return data;
         }
