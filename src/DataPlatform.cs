@@ -35,10 +35,6 @@ namespace TelneNor
                 {
                     DbConnInfo = new Dictionary<int, DbConnectionInfo>();
                     string DSNstr = ConfigurationManager.AppSettings["SERVER"];
-                    string providerName = ConfigurationManager.AppSettings["providerName"];
-                    string sysid = ConfigurationManager.AppSettings["sysid"];
-                    Type dbClass = Type.GetType(providerName + ",DataProvider");
-
                     if (DbConnInfo.ContainsKey((int)DbConnection.VELNOREL))
                     {
                         DbConnInfo.Remove((int)DbConnection.VELNOREL);
@@ -47,12 +43,12 @@ namespace TelneNor
 
                     DataProvider.IDataProvider dp = InitProvider(DSNstr, ConfigurationManager.AppSettings["USER"], ConfigurationManager.AppSettings["PWD"]);
                     VELNORELMananger mana = (VELNORELMananger)GetManager(typeof(VELNORELMananger), dp);
-                    SYSTEMINFOInfo si_123 = mana.GetSysteminfo("420");
+                    SYSTEMINFOInfo b2cLogin = mana.GetSysteminfo("420");
                     if (DbConnInfo.ContainsKey((int)DbConnection.BFB2C))
                     {
                         DbConnInfo.Remove((int)DbConnection.BFB2C);
                     }
-                    DbConnInfo.Add((int)DbConnection.BFB2C, new DbConnectionInfo() { dsn = DSNstr, mc = si_123.MC, psw = si_123.PWD });
+                    DbConnInfo.Add((int)DbConnection.BFB2C, new DbConnectionInfo() { dsn = DSNstr, mc = b2cLogin.MC, psw = b2cLogin.PWD });
                 }
                 DbConnectionInfo dbInfoNow = DbConnInfo[(int)dbname];
                 return InitProvider(dbInfoNow.dsn, dbInfoNow.mc, dbInfoNow.psw);
@@ -83,25 +79,24 @@ namespace TelneNor
             }
             else
             {
-                string svice = "";
+                string service = "";
                 ora_conn += " (DESCRIPTION =(ADDRESS_LIST =";
                 for (int k = 0; k < str_arr.Length; ++k)
                 {
                     string[] c = str_arr[k].Split(new char[] { ',' });
                     if (c.Length <= 1)
                     {
-                        ora_conn = (ora_conn ?? "");
                         continue;
                     }
                     string host = c[0], port = c[1];
                     if (c.Length == 3)
                     {
-                        svice = c[2];
+                        service = c[2];
                     }
                     ora_conn += "      (ADDRESS = (PROTOCOL = TCP)(HOST = " + host + ")(PORT = " + port + "))";
                 }
                 ora_conn += ")(CONNECT_DATA =" +
-    "      (SERVICE_NAME = " + svice + ")));";
+    "      (SERVICE_NAME = " + service + ")));";
             }
             ora_conn += "user id=" + user + ";Password=" + pwd + ";";
             ora_conn += pooling;
@@ -126,9 +121,7 @@ namespace TelneNor
             {
                 dsn = DSNstr;
             }
-            string ora_conn = "";
-
-            ora_conn = GetORACLEConnstr(dsn, USER, PWD);
+            string ora_conn = GetORACLEConnstr(dsn, USER, PWD);
 
             return (DataProvider.IDataProvider)dbClass.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { ora_conn });
         }
@@ -200,17 +193,16 @@ namespace TelneNor
             {
                 dtb = dr.CopyToDataTable();
             }
-            SYSTEMINFOInfo SYSTEMINFOInfo = new SYSTEMINFOInfo();
-            SYSTEMINFOInfo.ID = id;
-            SYSTEMINFOInfo.MC = dtb.Rows[0]["MC"].ToString();
-            SYSTEMINFOInfo.VAL = dtb.Rows[0]["VAL"].ToString();
+            SYSTEMINFOInfo systeminfo = new SYSTEMINFOInfo();
+            systeminfo.ID = id;
+            systeminfo.MC = dtb.Rows[0]["MC"].ToString();
+            systeminfo.VAL = dtb.Rows[0]["VAL"].ToString();
             byte[] val = (byte[])dtb.Rows[0]["VAL"];
-            Security security = new Security();
             byte[] key = new byte[8] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             byte[] decrypted = Security.DesDecrypt(key, val);
-            SYSTEMINFOInfo.PWD = System.Text.Encoding.Default.GetString(decrypted).TrimEnd('\0');
-            SYSTEMINFOInfo.PWD = SYSTEMINFOInfo.PWD.Trim();
-            return SYSTEMINFOInfo;
+            systeminfo.PWD = System.Text.Encoding.Default.GetString(decrypted).TrimEnd('\0');
+            systeminfo.PWD = systeminfo.PWD.Trim();
+            return systeminfo;
         }
     }
 }
