@@ -153,12 +153,11 @@ namespace TelneNor
         public string GetPYM(string str)
         {
             string temp = "";
-            string code = str;
             // Keeps ASCII digits and letters, drops spaces and any character outside
             // 0x4E00–0x9FA5, and maps the rest to one initial each.
-            for (int i = 0; i < code.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char ch = code[i];
+                char ch = str[i];
                 if (ch >= '0' && ch <= '9')
                 {
                     temp += ch;
@@ -192,11 +191,10 @@ namespace TelneNor
         /// <returns>返回对应的ASCII字符,便于进行判断</returns>
         private string GetPYChar(string c)
         {
-            byte[] array = new byte[2];
             // Relies on Encoding.Default being a two-byte Chinese code page; under another system
             // code page the bytes, and so the letter, differ, and a one-byte result makes array[1]
             // throw.
-            array = System.Text.Encoding.Default.GetBytes(c);
+            byte[] array = System.Text.Encoding.Default.GetBytes(c);
             // The two bytes are combined big-endian and looked up in ascending range bounds, so
             // the bound order must stay sorted; codes past the last bound give an empty string.
             int i = array[0] * 256 + array[1];
@@ -344,7 +342,6 @@ namespace TelneNor
                         // after this one ends: 1–10 followed by 11–20 is continuous.
                         DateTime from_dt_j = ((DateTime)rqlist[i].JSRQ).AddDays(1);
                         DateTime to_dt_k = (DateTime)rqlist[i + 1].KSRQ;
-                        DateTime to_dt_j = (DateTime)rqlist[i + 1].KSRQ;
                         string from_key = (string)rqlist[i].KEY;
                         string to_key = (string)rqlist[i + 1].KEY;
                         if (from_dt_j.Date != to_dt_k.Date)
@@ -407,15 +404,14 @@ namespace TelneNor
         public int GetLevelByCode(string code, string levelrule)
         {
             int length = code.Length;
-            string rule = levelrule;
             int level = 0;
             int levelno = -1;
             // Each character of levelrule is one digit giving that level's code length; with rule
             // "224", a 4-character code returns 1 and a length matching no cumulative sum returns
             // -2.
-            for (int i = 0; i < rule.Length; i++)
+            for (int i = 0; i < levelrule.Length; i++)
             {
-                int step = int.Parse(rule[i].ToString());
+                int step = int.Parse(levelrule[i].ToString());
                 level += step;
                 if (length == level)
                 {
@@ -462,9 +458,7 @@ namespace TelneNor
         /// </summary>
         public int GetListCnt<T>(T obj) where T : class
         {
-            int cnt = 0;
-            cnt = dao.SelectCnt(obj);
-            return cnt;
+            return dao.SelectCnt(obj);
         }
 
         /// <summary>
@@ -484,10 +478,7 @@ namespace TelneNor
         /// </summary>
         public bool IsExistObject<T>(T obj) where T : class
         {
-            bool yn = false;
-            T tmpobj = GetObject(obj);
-            if (tmpobj != null) yn = true;
-            return yn;
+            return GetObject(obj) != null;
         }
 
         /// <summary>
@@ -495,19 +486,15 @@ namespace TelneNor
         /// </summary>
         public int InsertObject<T>(T obj) where T : class
         {
-            int res = 0;
             DAO dao = _dataProvider.GetDao();
-            res = dao.Insert(obj);
-            return res;
+            return dao.Insert(obj);
         }
         /// <summary>
         /// 更新实体
         /// </summary>
         public int UpdateObject<T>(T obj) where T : class
         {
-            int res = 0;
-            res = dao.Update(obj);
-            return res;
+            return dao.Update(obj);
         }
 
         /// <summary>
@@ -515,9 +502,7 @@ namespace TelneNor
         /// </summary>
         public int DeleteObject<T>(T obj) where T : class
         {
-            int res = 0;
-            res = dao.Delete(obj);
-            return res;
+            return dao.Delete(obj);
         }
     }
 }
