@@ -79,8 +79,8 @@ namespace TelneNor
                     sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
                     // The verifycode query value is the platform signature of the exact body
                     // string sent. The body must not be rebuilt or reformatted between signing and
-                    // sending. The local sign is not used; the signature is computed again inline.
-                    if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                    // sending.
+                    if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                     {
                       
                     }
@@ -139,7 +139,7 @@ namespace TelneNor
                     postdata.data = postdata_mddy;
                     POSTDATA = Newtonsoft.Json.JsonConvert.SerializeObject(postdata);
                     sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
-                    if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                    if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                     {
                        
                     }
@@ -185,7 +185,7 @@ namespace TelneNor
                     postdata.data = ordersure;
                     POSTDATA = Newtonsoft.Json.JsonConvert.SerializeObject(postdata);
                     sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
-                    if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                    if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                     {
                         
                     }
@@ -240,7 +240,7 @@ namespace TelneNor
                     postdata.data = postdata_spxx;
                     POSTDATA = Newtonsoft.Json.JsonConvert.SerializeObject(postdata);
                     sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
-                    if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                    if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                     {
                        
                     }
@@ -304,7 +304,7 @@ namespace TelneNor
                     postdata.data = mtrefund;
                     POSTDATA = Newtonsoft.Json.JsonConvert.SerializeObject(postdata);
                     sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
-                    if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                    if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                     {
                         JObject RetVal_Obj = JObject.Parse(RetVal);
                         // The Data field is itself a JSON string that is parsed a second time. If
@@ -350,7 +350,6 @@ namespace TelneNor
         public static bool S_POSTMTSPFL(ref string smsg)
         {
             string POSTDATA = "";
-            string sign = "";
             string RetVal = "";
             string url = ZhongtaiUrl + "/api?source=BFPLAT&dest=BFPLAT&op=POSTMEITUANSPFL&verifycode=";
             try
@@ -483,7 +482,6 @@ namespace TelneNor
         public static bool S_POSTWXSPFL(ref string smsg)
         {
             string POSTDATA = "";
-            string sign = "";
             string RetVal = "";
             string SQL = "";
             string url = WeixinUrl + "/index.php/bf/goodsCat/save";
@@ -567,7 +565,6 @@ namespace TelneNor
         public static bool S_POSTWXMDDY(ref string smsg)
         {
             string POSTDATA = "";
-            string sign = "";
             string RetVal = "";
             string SQL = "";
             string url = WeixinUrl + "/index.php/bf/store/save";
@@ -633,7 +630,6 @@ namespace TelneNor
         public static bool S_POSTWXSPXX(ref string smsg)
         {
             string POSTDATA = "";
-            string sign = "";
             string RetVal = "";
             string SQL = "";
             string url = WeixinUrl + "/index.php/bf/goods/save";
@@ -782,7 +778,6 @@ namespace TelneNor
         public static bool S_DELEWXSPXX(ref string smsg)
         {
             string POSTDATA = "";
-            string sign = "";
             string RetVal = "";
             string SQL = "";
             string url = WeixinUrl + "/index.php/bf/goods/del";
@@ -885,7 +880,7 @@ namespace TelneNor
 
                         postdata_MTC.act_data = new List<act_data>();
                         act_data actdata = new act_data();
-                        actdata.app_food_code = row1["sp_id"].ToString(); ;
+                        actdata.app_food_code = row1["sp_id"].ToString();
                         actdata.day_limit = row1["val_int2"].ToString();
                         actdata.user_type = "0";
                         actdata.start_time = GetTimeStamp(Convert.ToDateTime(row1["RQ1"])).ToString();
@@ -900,7 +895,7 @@ namespace TelneNor
                         postdata.data = postdata_MTC;
                         POSTDATA = Newtonsoft.Json.JsonConvert.SerializeObject(postdata);
                         sign = BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA);
-                        if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                        if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                         {
                             JObject RetVal_Obj = JObject.Parse(RetVal);
                             // Data must parse as a JSON object even though only RetCode is
@@ -958,7 +953,7 @@ namespace TelneNor
 
                 // The request carries no payload data; the platform does the work itself. A
                 // non-zero RetCode is recorded in smsg, but the method still returns true.
-                if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                 {
                     JObject RetVal_Obj = JObject.Parse(RetVal);
                     if (RetVal_Obj["RetCode"].ToString() == "0")
@@ -1005,7 +1000,7 @@ namespace TelneNor
 
                 // This works like the token call: a single empty request, with the actual printing
                 // handled by the platform.
-                if (RequestCommon.sendpost(url + BfPlatCommon.Sign.GetSign(ZTSECRET, POSTDATA), POSTDATA, ref RetVal))
+                if (RequestCommon.sendpost(url + sign, POSTDATA, ref RetVal))
                 {
                     JObject RetVal_Obj = JObject.Parse(RetVal);
                     if (RetVal_Obj["RetCode"].ToString() == "0")
@@ -1048,16 +1043,16 @@ namespace TelneNor
                 // Encoding.Default is the machine's ANSI code page, not UTF-8, so the hash depends
                 // on the host's locale. Text that went through UrlEncode is ASCII, so it hashes
                 // the same everywhere.
-                byte[] encryptdata = md5.ComputeHash(Encoding.Default.GetBytes(data));
+                byte[] hash = md5.ComputeHash(Encoding.Default.GetBytes(data));
 
-                string resacc_symbol_sign = string.Empty;
+                string md5str = string.Empty;
 
                 // Every byte becomes two uppercase hex digits, so the result is always 32
                 // characters long, e.g. 0x0A gives "0A".
-                foreach (var t in encryptdata)
-                    resacc_symbol_sign += t.ToString("X2");
+                foreach (var t in hash)
+                    md5str += t.ToString("X2");
 
-                return resacc_symbol_sign;
+                return md5str;
             }
         }
     }
