@@ -20,7 +20,6 @@ namespace TelneNor
 
             // The logger is static and shared by every call, under the name "TEST".
             _log.Info("1", new object[] { "1" });
-            int aa = 0;
             try
             {
                 _log.Info("2", new object[] { "2" });
