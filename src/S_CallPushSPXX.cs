@@ -22,12 +22,11 @@ namespace TelneNor
         /// <returns></returns>
         public static bool S_POSTMTSPXX(ref string smsg)
         {
-            // Despite its name this is only the request timestamp, second precision, local time,
-            // such as "2024-01-05 09:30:00".
-            string appId = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            // The request timestamp, second precision, local time, such as "2024-01-05 09:30:00".
+            string timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // The sign is computed over this exact string, so the body that is posted must be
             // byte-for-byte the one that was signed. The channel is concatenated without escaping.
-            string data = "{\"format\":\"json\",\"timestamp\":\"" + appId + "\",\"data\":{\"channel\":\"" + channel + "\"}}";
+            string data = "{\"format\":\"json\",\"timestamp\":\"" + timestamp + "\",\"data\":{\"channel\":\"" + channel + "\"}}";
             string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
             string rejson = string.Empty;
             string posturl = ZhongtaiUrl + "/api?source=TELVOTIX&dest=TELVOTIX&op=TELVOTIX.B2C.GOODSINFO.GET&verifycode=";

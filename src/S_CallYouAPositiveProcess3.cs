@@ -40,10 +40,10 @@ namespace TelneNor
                     string channel = dr1["CZR"].ToString();
                     string channelName = dr1["CZRMC"].ToString();
                     string ip = dr1["IPSTR"].ToString();
-                    string ss = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    string timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     // The channel and its name are JSON-escaped, so a quote inside a name keeps the
                     // JSON whole.
-                    string data = "{\"format\":\"json\",\"timestamp\":\"" + ss + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(channel) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(channelName) + ",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
+                    string data = "{\"format\":\"json\",\"timestamp\":\"" + timestamp + "\",\"data\":{\"jlbh\":\"" + jlbh + "\",\"channel\":" + Newtonsoft.Json.JsonConvert.ToString(channel) + ",\"channelName\":" + Newtonsoft.Json.JsonConvert.ToString(channelName) + ",\"ip\":\"" + ip + "\",\"channelJLBH\":\"" + channelJLBH + "\"}}";
                     string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
                     // The first failure returns immediately. Later rows are not sent and no status
                     // is written, so the next run sends them all again.
