@@ -38,7 +38,7 @@ namespace TelneNor
                     {
                         string topic = e.Message.Topic;//消息类型
                         string content = e.Message.Content;//消息内容
-                        string smsgsmsg = string.Empty;
+                        string callbackMsg = string.Empty;
                         // Each message starts unhandled, so a topic not matched by the switch is
                         // failed.
                         bool reInfo = false;
@@ -47,34 +47,31 @@ namespace TelneNor
                            // Each case converts the feed payload into the platform's parameter
                            // shape and sends only the id. Fields and Token stay null.
                            case "taobao_item_ItemAdd":
-                                    TaoBao_Item_ItemAdd_Message message1 = new TaoBao_Item_ItemAdd_Message();
                                     // Returns null if the content does not deserialize to this
                                     // type. The next line then throws, and the outer catch fails
                                     // the message.
-                                    message1 = DeserializeJsonToObject<TaoBao_Item_ItemAdd_Message>(content);
+                                    TaoBao_Item_ItemAdd_Message message1 = DeserializeJsonToObject<TaoBao_Item_ItemAdd_Message>(content);
                                     TaoBao_Item_ItemAdd_Param param1 = new TaoBao_Item_ItemAdd_Param();
                                     param1.NumIid = message1.num_iid;
                                     string data1 = ObjectToJSON<TaoBao_Item_ItemAdd_Param>(param1);
-                                    // smsgsmsg collects the failure text but is never logged. Only
-                                    // the topic and content are written.
-                                    reInfo = ProcessMessageCallBack(data1, "TELVOTIX.TAOBAO.ITEM.SELLER.GET", ref smsgsmsg);
+                                    // callbackMsg collects the failure text but is never logged.
+                                    // Only the topic and content are written.
+                                    reInfo = ProcessMessageCallBack(data1, "TELVOTIX.TAOBAO.ITEM.SELLER.GET", ref callbackMsg);
                                     break;
                                 case "taobao_fuwu_OrderPaid":
-                                    TaoBao_Fuwu_OrderPaid_Message message2 = new TaoBao_Fuwu_OrderPaid_Message();
-                                    message2 = DeserializeJsonToObject<TaoBao_Fuwu_OrderPaid_Message>(content);
+                                    TaoBao_Fuwu_OrderPaid_Message message2 = DeserializeJsonToObject<TaoBao_Fuwu_OrderPaid_Message>(content);
                                     TaoBao_Fuwu_OrderPaid_Param param2 = new TaoBao_Fuwu_OrderPaid_Param();
                                     param2.Tid = message2.biz_order_id;//交易
                                     string data2 = ObjectToJSON<TaoBao_Fuwu_OrderPaid_Param>(param2);
-                                    reInfo = ProcessMessageCallBack(data2, "TELVOTIX.TAOBAO.TRADE.FULLINFO.GET", ref smsgsmsg);//订单详情
+                                    reInfo = ProcessMessageCallBack(data2, "TELVOTIX.TAOBAO.TRADE.FULLINFO.GET", ref callbackMsg);//订单详情
                                     break; 
                             
                                 case "taobao_item_ItemStockChanged":
-                                    TaoBao_Item_ItemStockChanged_Message message3 = new TaoBao_Item_ItemStockChanged_Message();
-                                    message3 = DeserializeJsonToObject<TaoBao_Item_ItemStockChanged_Message>(content);
+                                    TaoBao_Item_ItemStockChanged_Message message3 = DeserializeJsonToObject<TaoBao_Item_ItemStockChanged_Message>(content);
                                     TaoBao_Item_ItemStockChanged_Param param3 = new TaoBao_Item_ItemStockChanged_Param();
                                     param3.NumIid = message3.num_iid;
                                     string data3 = ObjectToJSON<TaoBao_Item_ItemStockChanged_Param>(param3);
-                                    reInfo = ProcessMessageCallBack(data3, "TELVOTIX.TAOBAO.ITEM.SELLER.MODIFY", ref smsgsmsg);
+                                    reInfo = ProcessMessageCallBack(data3, "TELVOTIX.TAOBAO.ITEM.SELLER.MODIFY", ref callbackMsg);
                                     break; 
                         }
                         // Confirm only after the platform accepted the data. Fail makes the feed
@@ -113,8 +110,7 @@ namespace TelneNor
                 return false;
             }
             // Returns true once the client is connected.
-            bool success = true;
-            return success;
+            return true;
         }
 
         /// <summary>
@@ -123,10 +119,10 @@ namespace TelneNor
         /// </summary>
         public static bool ProcessMessageCallBack(string dataParam, string opStr, ref string smsg)
         {
-            string appId = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // dataParam is inserted as a raw JSON value, not quoted. For example "{\"NumIid\":5}"
             // gives ..."data":{"NumIid":5}}.
-            string data = "{\"format\":\"json\",\"timestamp\":\"" + appId + "\",\"data\":" + dataParam + "}";
+            string data = "{\"format\":\"json\",\"timestamp\":\"" + timestamp + "\",\"data\":" + dataParam + "}";
             string sign = TelvoTixCommon.Sign.GetSign(ZTSECRET, data);
             string rejson = string.Empty;
 
@@ -155,7 +151,7 @@ namespace TelneNor
         /// Writes one entry per call. The file name includes the time down to the second, so all
         /// calls within the same second share one file.
         /// </summary>
-        private static void CreateLogMsg(string path, string name, string paltUrl, string reqUrl, string reqParam, string resResult)
+        private static void CreateLogMsg(string path, string name, string platUrl, string reqUrl, string reqParam, string resResult)
         {
             if (!Directory.Exists(path)) //判断是否存在 
             {
@@ -177,7 +173,7 @@ namespace TelneNor
                 sw.WriteLine();
                 sw.WriteLine("发起请求：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 sw.WriteLine();
-                sw.WriteLine("平台请求url：" + paltUrl);
+                sw.WriteLine("平台请求url：" + platUrl);
                 sw.WriteLine();
                 sw.WriteLine("第三方请求url：" + reqUrl);
                 sw.WriteLine();
@@ -191,12 +187,12 @@ namespace TelneNor
             }
             else
             {
-                FileStream fs1 = new FileStream(path + "\\" + name + "_" + "Log" + datetext + ".txt" + "", FileMode.Append, FileAccess.Write);//创建写入文件
+                FileStream fs1 = new FileStream(path + "\\" + name + "_" + "Log" + datetext + ".txt", FileMode.Append, FileAccess.Write);//创建写入文件
                 StreamWriter sw = new StreamWriter(fs1);
                 sw.WriteLine();
                 sw.WriteLine("发起请求：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 sw.WriteLine();
-                sw.WriteLine("平台请求url：" + paltUrl);
+                sw.WriteLine("平台请求url：" + platUrl);
                 sw.WriteLine();
                 sw.WriteLine("第三方请求url：" + reqUrl);
                 sw.WriteLine();
@@ -236,8 +232,7 @@ namespace TelneNor
             StringReader sr = new StringReader(json);
             object o = serializer.Deserialize(new JsonTextReader(sr), typeof(T));
             // If the result is not a T, this yields null instead of throwing.
-            T t = o as T;
-            return t;
+            return o as T;
         }
 
     }
