@@ -150,25 +150,18 @@ namespace TelneNor
         public DataTable GetSYSTEMInfoCache()
         {
             DataTable data = null;
-            try
+            if (HttpContext.Current == null || HttpContext.Current.Cache["APPSYSTEMINFO"] == null)
             {
-                if (HttpContext.Current == null || HttpContext.Current.Cache["APPSYSTEMINFO"] == null)
-                {
-                    string SQL = " select * from VELNOREL10.SYSTEMINFO ";
-                    data = DataProvider.ExecuteTable(SQL);
-                    if (HttpContext.Current != null)
-                    {
-                        HttpContext.Current.Cache.Insert("APPSYSTEMINFO", data, null, DateTime.UtcNow.AddMinutes(10), TimeSpan.Zero);
-                    }
-                }
+                string SQL = " select * from VELNOREL10.SYSTEMINFO ";
+                data = DataProvider.ExecuteTable(SQL);
                 if (HttpContext.Current != null)
                 {
-                    data = (DataTable)HttpContext.Current.Cache["APPSYSTEMINFO"];
+                    HttpContext.Current.Cache.Insert("APPSYSTEMINFO", data, null, DateTime.UtcNow.AddMinutes(10), TimeSpan.Zero);
                 }
             }
-            catch (Exception ex)
+            if (HttpContext.Current != null)
             {
-                throw;
+                data = (DataTable)HttpContext.Current.Cache["APPSYSTEMINFO"];
             }
             return data;
         }
