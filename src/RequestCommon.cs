@@ -45,9 +45,10 @@ namespace TelneNor
             {
                 // A WebException from an error status carries the open response: close it to free
                 // its connection.
-                if (ex is WebException && ((WebException)ex).Response != null)
+                WebException webException = ex as WebException;
+                if (webException != null && webException.Response != null)
                 {
-                    ((WebException)ex).Response.Close();
+                    webException.Response.Close();
                 }
                 smsg = ex.Message;
                 return false;
